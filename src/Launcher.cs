@@ -9,13 +9,15 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 internal class Launcher {
   /// <summary>
-  /// Wraps the value in double quotes and backslash-escapes inner quotes, so a"b becomes "a\"b".
+  /// Wraps the value in double quotes, backslash-escapes inner quotes and doubles the backslashes
+  /// before a quote or the end, so a"b becomes "a\"b" and a\ becomes "a\\".
   /// </summary>
-  static string Quote(string value) { return "\"" + value.Replace("\"", "\\\"") + "\""; }
+  static string Quote(string value) { return "\"" + Regex.Replace(Regex.Replace(value, @"(\\*)""", @"$1$1\"""), @"(\\+)\z", "$1$1") + "\""; }
   static async Task Pump(Stream source, Stream target) {
     byte[] buffer = new byte[8192];
     int read;

@@ -35,9 +35,9 @@ public class LauncherTests {
 
   [Fact]
   public void StartsRuntimeWithScriptArgumentsAndEnvironment() {
-    var (code, _, error) = Run(Settings("node", Bridge), "", "one", "two \"words\"");
+    var (code, _, error) = Run(Settings("node", Bridge), "", "one", "two \"words\"", "dir\\", "a\\\"b");
     Assert.Equal(0, code);
-    Assert.Equal("""bridge {"args":["one","two \"words\""],"env":{"ELECTRON_RUN_AS_NODE":"1","EVNOLIA_SYNC_HOME":"/home","EVNOLIA_SYNC_DISCOVERY_FILE":"/discovery","EVNOLIA_SYNC_APP_MANAGED":"1","NODE_OPTIONS":null}}""" + "\n", error);
+    Assert.Equal("""bridge {"args":["one","two \"words\"","dir\\","a\\\"b"],"env":{"ELECTRON_RUN_AS_NODE":"1","EVNOLIA_SYNC_HOME":"/home","EVNOLIA_SYNC_DISCOVERY_FILE":"/discovery","EVNOLIA_SYNC_APP_MANAGED":"1","NODE_OPTIONS":null}}""" + "\n", error);
   }
 
   [Fact]
