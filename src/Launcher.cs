@@ -28,7 +28,7 @@ internal class Launcher {
   static int Main(string[] args) {
     try {
       HostRuntime runtime;
-      using (var file = System.IO.File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "runtime.json"))) runtime = (HostRuntime)new DataContractJsonSerializer(typeof(HostRuntime)).ReadObject(file);
+      using (var file = File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "runtime.json"))) runtime = (HostRuntime)new DataContractJsonSerializer(typeof(HostRuntime)).ReadObject(file);
       var arguments = Quote(runtime.script) + " " + string.Join(" ", Array.ConvertAll(args, Quote));
       var info = new ProcessStartInfo(runtime.node, arguments);
       info.UseShellExecute = false; info.CreateNoWindow = true; info.RedirectStandardInput = true; info.RedirectStandardOutput = true; info.RedirectStandardError = true;
