@@ -42,7 +42,7 @@ internal class Launcher {
         Stream input = Console.OpenStandardInput(); Stream output = Console.OpenStandardOutput();
         // Closing the child's input after the caller's input ends gives the child end of file;
         // errors from closing are ignored.
-        Task setupInput = Pump(input, child.StandardInput.BaseStream).ContinueWith(delegate { try { child.StandardInput.Close(); } catch { } });
+        Task inputPump = Pump(input, child.StandardInput.BaseStream).ContinueWith(delegate { try { child.StandardInput.Close(); } catch { } });
         Task outputPump = Pump(child.StandardOutput.BaseStream, output);
         Task errorPump = Pump(child.StandardError.BaseStream, Console.OpenStandardError());
         // Waiting on both output pumps relays all remaining output before returning; the input
